@@ -1,0 +1,9 @@
+namespace EmployeeTraining.templates
+{
+    public partial class Part1
+    {
+        protected global::System.Web.UI.WebControls.Button RunReport;
+
+        protected global::System.Web.UI.WebControls.Label ErrorLabel;
+    }
+}

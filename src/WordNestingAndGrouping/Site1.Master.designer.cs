@@ -1,0 +1,15 @@
+namespace WordNestingAndGrouping
+{
+  public partial class Site1
+  {
+    protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+
+    protected global::System.Web.UI.WebControls.ContentPlaceHolder head;
+
+    protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+    protected global::System.Web.UI.WebControls.ContentPlaceHolder DemoTitle;
+
+    protected global::System.Web.UI.WebControls.ContentPlaceHolder DemoBody;
+  }
+}
