@@ -21,7 +21,7 @@ namespace EmployeeTraining
         {
           // Part2 adds bullet lists to the Part1 data but copies no slides, so every binding keeps
           // the template's own slides.
-          ppt.Open(Page.MapPath("//templates//part2_template.pptx"));
+          ppt.Open(Page.MapPath("/templates/part2_template.pptx"));
           //Step 2 - Bind the data to the template's tags
           //Create the PowerPointDataBindingProperties object
           DataBindingProperties dataBindingProperties = ppt.CreateDataBindingProperties();
@@ -30,7 +30,7 @@ namespace EmployeeTraining
           string[] tags = new string[] {
             "Logo"
           };
-          byte[] itemImage = File.ReadAllBytes(Page.MapPath("//data//logo.png"));
+          byte[] itemImage = File.ReadAllBytes(Page.MapPath("/data/logo.png"));
           object[] values = new object[] { itemImage };
 
           //Once you created the arrays, you send them into BindData
@@ -46,12 +46,12 @@ namespace EmployeeTraining
           ppt.BindData(header, tags, "Employee", dataBindingProperties);
 
           //Use GetCSVData to return a datatable of the file specified
-          DataTable dt = GetCSVData(Page.MapPath("//data//Team.csv"));
+          DataTable dt = GetCSVData(Page.MapPath("/data/Team.csv"));
           ppt.BindData(dt, "Team", dataBindingProperties);
 
           //Bind more data to the same slide, specifically the companyhistory and products bullets
           //Set the starting slide and number of rows 
-          DataTable dtBullet = GetCSVData(Page.MapPath("//data//CompanyHistory.csv"));
+          DataTable dtBullet = GetCSVData(Page.MapPath("/data/CompanyHistory.csv"));
           // With 8 rows per slide, a CompanyHistory file of 20 rows is spread over 3 slides (8, 8
           // and 4 rows).
           dataBindingProperties.MaxRowsPerSlide = 8;
@@ -60,7 +60,7 @@ namespace EmployeeTraining
           ppt.BindData(dtBullet, "CompanyHistory", dataBindingProperties);
 
           //Products
-          DataTable dtProducts = GetCSVData(Page.MapPath("//data//Products.csv"));
+          DataTable dtProducts = GetCSVData(Page.MapPath("/data/Products.csv"));
           // A second properties object keeps Products at 2 rows per slide while CompanyHistory
           // keeps its limit of 8; 5 product rows would need 3 slides.
           DataBindingProperties newDataBindingProps = ppt.CreateDataBindingProperties();

@@ -23,7 +23,7 @@ namespace EmployeeTraining.templates
                 {
                     // Unlike Part3, this opens the file directly, because no slides are copied
                     // before binding.
-                    ppt.Open(Page.MapPath("//templates//part1_template.pptx"));
+                    ppt.Open(Page.MapPath("/templates/part1_template.pptx"));
                     //Step 2 - Bind the data to the template's tags
                     //Create the PowerPointDataBindingProperties object
                     DataBindingProperties dataBindingProperties = ppt.CreateDataBindingProperties();
@@ -32,7 +32,7 @@ namespace EmployeeTraining.templates
                     string[] tags = new string[] {
                         "Logo"
                     };
-                    byte[] itemImage = File.ReadAllBytes(Page.MapPath("//data//logo.png"));
+                    byte[] itemImage = File.ReadAllBytes(Page.MapPath("/data/logo.png"));
                     object[] values = new object[] { itemImage };
 
                     //Once you created the arrays, you send them into BindData
@@ -50,7 +50,7 @@ namespace EmployeeTraining.templates
                     ppt.BindData(header, tags, "Employee", dataBindingProperties);
 
                     //Use GetCSVData to return a datatable of the file specified
-                    DataTable dt = GetCSVData(Page.MapPath("//data//Team.csv"));
+                    DataTable dt = GetCSVData(Page.MapPath("/data/Team.csv"));
                     ppt.BindData(dt, "Team", dataBindingProperties);
 
                     //Process and stream out the pptx to the browser

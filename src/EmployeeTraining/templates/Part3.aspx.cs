@@ -21,7 +21,7 @@ namespace EmployeeTraining.templates
         PowerPointApplication oPowerPointApplication = new PowerPointApplication();
 
         //Load our PowerPoint template
-        Presentation oPresentation = oPowerPointApplication.Open(Page.MapPath("//templates//part3_template.pptx"));
+        Presentation oPresentation = oPowerPointApplication.Open(Page.MapPath("/templates/part3_template.pptx"));
         // Slide index 7 is the slide used as the pattern for the per-department slides; the three
         // copies are appended after it, giving four slides bound below as Slide 7 to 10.
         Slide oSlide = oPresentation.Slides[7];
@@ -45,7 +45,7 @@ namespace EmployeeTraining.templates
 
           //A list of values for each tag
           string[] tags = new string[] { "Logo" };
-          byte[] itemImage = File.ReadAllBytes(Page.MapPath("//data//logo.png"));
+          byte[] itemImage = File.ReadAllBytes(Page.MapPath("/data/logo.png"));
           object[] values = new object[] { itemImage };
 
           //Once you created the arrays, you send them into BindData
@@ -58,19 +58,19 @@ namespace EmployeeTraining.templates
           ppt.BindData(header, tags, "Employee", dataBindingProperties);
 
           //Use GetCSVData to return a datatable of the file specified
-          DataTable dt = GetCSVData(Page.MapPath("//data//Team.csv"));
+          DataTable dt = GetCSVData(Page.MapPath("/data/Team.csv"));
           ppt.BindData(dt, "Team", dataBindingProperties);
 
           //Bind more data to the same slide, specifically the companyhistory and products bullets
           //Set the starting slide and number of rows 
-          DataTable dtBullet = GetCSVData(Page.MapPath("//data//CompanyHistory.csv"));
+          DataTable dtBullet = GetCSVData(Page.MapPath("/data/CompanyHistory.csv"));
           // This setting stays on the shared properties object, so the later Department and
           // TrainingItems binds that reuse it also get at most 8 rows per slide.
           dataBindingProperties.MaxRowsPerSlide = 8;
           ppt.BindData(dtBullet, "CompanyHistory", dataBindingProperties);
 
           //Products
-          DataTable dtProducts = GetCSVData(Page.MapPath("//data//Products.csv"));
+          DataTable dtProducts = GetCSVData(Page.MapPath("/data/Products.csv"));
           // Products gets its own properties object so its limit of 2 rows per slide does not
           // overwrite the limit of 8 still held by the shared object.
           DataBindingProperties newDataBindingProps = ppt.CreateDataBindingProperties();
@@ -83,7 +83,7 @@ namespace EmployeeTraining.templates
           tags = new string[] { "TrainingItem" };
           header = new object[] { "Team Members" };
 
-          DataTable teamMembers = GetCSVData(Page.MapPath("//data//TeamMembers.csv"));
+          DataTable teamMembers = GetCSVData(Page.MapPath("/data/TeamMembers.csv"));
           // Setting Slide limits the following Department and TrainingItems binds to that one
           // slide, since every copied slide carries the same tag names.
           dataBindingProperties.Slide = 7;
@@ -94,21 +94,21 @@ namespace EmployeeTraining.templates
 
           //Since slides 8-10 require the same tags but will have unique Departments and data from Agile.csv, we'll do it here
           header = new object[] { "Agile Development / Scrum" };
-          DataTable agile = GetCSVData(Page.MapPath("//data//Agile.csv"));
+          DataTable agile = GetCSVData(Page.MapPath("/data/Agile.csv"));
           dataBindingProperties.Slide = 8;
           ppt.BindData(header, tags, "Department", dataBindingProperties);
           ppt.BindData(agile, "TrainingItems", dataBindingProperties);
 
           //Now that the resources slide is next, we'll update the data attached to each tag and push out the report
           header = new object[] { "Resources and Utilities" };
-          DataTable resources = GetCSVData(Page.MapPath("//data//Resources.csv"));
+          DataTable resources = GetCSVData(Page.MapPath("/data/Resources.csv"));
           dataBindingProperties.Slide = 9;
           ppt.BindData(header, tags, "Department", dataBindingProperties);
           ppt.BindData(resources, "TrainingItems", dataBindingProperties);
 
           //This should be the last report
           header = new object[] { "Expectations" };
-          DataTable expectations = GetCSVData(Page.MapPath("//data//Expectations.csv"));
+          DataTable expectations = GetCSVData(Page.MapPath("/data/Expectations.csv"));
           dataBindingProperties.Slide = 10;
           ppt.BindData(header, tags, "Department", dataBindingProperties);
           ppt.BindData(expectations, "TrainingItems", dataBindingProperties);
